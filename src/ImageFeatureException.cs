@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Carries a message and, optionally, the exception that caused it.
+/// The exception type for errors in this library; it can wrap the error that caused it.
 /// </summary>
 public class ImageFeatureException : Exception
 {

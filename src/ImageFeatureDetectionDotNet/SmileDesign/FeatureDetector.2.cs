@@ -11,7 +11,7 @@ namespace ImageFeatureDetectionDotNet.SmileDesign
     /// <summary>
     /// Used to detect smile design features from an image ie. lines identifying the smile curve, midline etc
     /// </summary>
-    public unsafe class FeatureDetector : IDisposable
+    public unsafe partial class FeatureDetector : IDisposable
     {
 
         /// <summary>
