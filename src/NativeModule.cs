@@ -81,11 +81,17 @@ internal static unsafe class NativeModule
         *image = default(Image);
     }
 
+    /// <summary>
+    /// Copies one exception_ptr onto another.
+    /// </summary>
     public static void __ExceptionPtrCopy(exception_ptr* target, exception_ptr* source)
     {
         *target = *source;
     }
 
+    /// <summary>
+    /// Resets the exception_ptr.
+    /// </summary>
     public static void __ExceptionPtrDestroy(exception_ptr* ptr)
     {
         *ptr = default(exception_ptr);
